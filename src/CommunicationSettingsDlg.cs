@@ -204,7 +204,8 @@ namespace SELLELOR.Applications.CommunicationSettings.GUI
             {
                 if (this.textBox_username.Text != String.Empty)
                 {
-                    errorProvider1.BlinkRate = 0;
+                    // NeverBlink alone stops the blinking; a BlinkRate of 0 makes Mono's
+                    // ErrorProvider throw from SetError.
                     errorProvider1.BlinkStyle = System.Windows.Forms.ErrorBlinkStyle.NeverBlink;
                     errorProvider1.SetError(this.label_username, resmgr.GetString("IDS_Input_value"));
                     // btn_Okay has DialogResult OK, so without this reset the form would close
@@ -227,7 +228,7 @@ namespace SELLELOR.Applications.CommunicationSettings.GUI
 
         private void textBox_UserName_TextChanged(object sender, System.EventArgs e)
         {
-            this.TextChanged -= new EventHandler(textBox_UserName_TextChanged);
+            ((TextBox)sender).TextChanged -= new EventHandler(textBox_UserName_TextChanged);
             Encoding enc = Encoding.GetEncoding("shift-jis");
             // Removes the character before the caret, or the first character when the caret is at
             // 0, until the text fits in 385 Shift-JIS bytes. For example, 193 double-byte
@@ -242,7 +243,7 @@ namespace SELLELOR.Applications.CommunicationSettings.GUI
                 ((TextBox)sender).Text = ((TextBox)sender).Text.Remove(selectionIndex, 1);
                 ((TextBox)sender).SelectionStart = selectionIndex;
             }
-            this.TextChanged += new EventHandler(textBox_UserName_TextChanged);
+            ((TextBox)sender).TextChanged += new EventHandler(textBox_UserName_TextChanged);
         }
         
 		      
