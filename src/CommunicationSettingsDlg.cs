@@ -173,8 +173,8 @@ namespace SELLELOR.Applications.CommunicationSettings.GUI
                 {
                     logger.Error("CommunicationSettingsDlg : SetCommunicationData(): IPAddress = " + m_deviceValue.IPAddress + "ModelName = " + m_deviceValue.ModelName);
                     MessageBox.Show(this, resmgr.GetString("exc_cannot_access_data"), this.Text, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
-                    // Clears the button's result after a failed save; 169 sets it back to OK on
-                    // success.
+                    // Clears the button's result after a failed save, so button_OK_Click leaves
+                    // the dialog open; the line after this block sets it back to OK on success.
                     btn_Okay.DialogResult = DialogResult.None;
                     return;
                 }
@@ -219,7 +219,8 @@ namespace SELLELOR.Applications.CommunicationSettings.GUI
 			
 			SetCommunicationData();
 
-            DialogResult = DialogResult.OK;            
+            // OK once the settings are stored; None after a failed save keeps the dialog open.
+            DialogResult = btn_Okay.DialogResult;
         }
 
         private void textBox_UserName_Validated(object sender, System.EventArgs e)
