@@ -174,7 +174,7 @@ namespace SELLELOR.Applications.CommunicationSettings.GUI
                     logger.Error("CommunicationSettingsDlg : SetCommunicationData(): IPAddress = " + m_deviceValue.IPAddress + "ModelName = " + m_deviceValue.ModelName);
                     MessageBox.Show(this, resmgr.GetString("exc_cannot_access_data"), this.Text, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                     // Clears the button's result after a failed save, so button_OK_Click leaves
-                    // the dialog open; the line after this block sets it back to OK on success.
+                    // the dialog open; the line after this block sets it to OK on success.
                     btn_Okay.DialogResult = DialogResult.None;
                     return;
                 }
@@ -208,8 +208,8 @@ namespace SELLELOR.Applications.CommunicationSettings.GUI
                     // ErrorProvider throw from SetError.
                     errorProvider1.BlinkStyle = System.Windows.Forms.ErrorBlinkStyle.NeverBlink;
                     errorProvider1.SetError(this.label_username, resmgr.GetString("IDS_Input_value"));
-                    // btn_Okay has DialogResult OK, so without this reset the form would close
-                    // despite the error.
+                    // btn_Okay sets no result of its own (Mono closes a modal form as soon as one
+                    // is set), so the form stays open with no result while the error shows.
                     DialogResult = DialogResult.None;
                     return;
                 }
@@ -450,7 +450,6 @@ namespace SELLELOR.Applications.CommunicationSettings.GUI
             // 
             // btn_Okay
             // 
-            this.btn_Okay.DialogResult = System.Windows.Forms.DialogResult.OK;
             resources.ApplyResources(this.btn_Okay, "btn_Okay");
             this.btn_Okay.Name = "btn_Okay";
             this.btn_Okay.UseVisualStyleBackColor = true;
