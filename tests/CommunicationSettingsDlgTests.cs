@@ -43,12 +43,25 @@ public class CommunicationSettingsDlgTests : IDisposable
         typeof(Form).GetMethod("ProcessDialogKey", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(dlg, new object[] { key });
     }
 
-    // Shows the dialog as a caller does, runs the user's part once it is shown, and closes it if
-    // that part left it open.
-    static DialogResult ShowDialog(CommunicationSettingsDlg dlg, Action user)
+    // Shows the dialog as a caller does and runs the user's steps one by one from its message
+    // loop, then closes it; fails when the dialog closed before the last step.
+    static DialogResult ShowDialog(CommunicationSettingsDlg dlg, params Action[] steps)
     {
-        dlg.Shown += (sender, e) => { user(); if (dlg.Visible) dlg.Close(); };
-        return dlg.ShowDialog();
+        Queue<Action> queue = new Queue<Action>(steps);
+        using (Timer timer = new Timer { Interval = 50 })
+        {
+            timer.Tick += (sender, e) =>
+            {
+                timer.Stop();
+                if (queue.Count == 0) { dlg.Close(); return; }
+                queue.Dequeue()();
+                timer.Start();
+            };
+            timer.Start();
+            DialogResult result = dlg.ShowDialog();
+            Assert.Empty(queue);
+            return result;
+        }
     }
 
     static List<DeviceSettingsValue> Stored()
@@ -119,9 +132,7 @@ public class CommunicationSettingsDlgTests : IDisposable
             {
                 Field<TextBox>(dlg, "textBox_username").Text = new string('a', 65);
                 Field<Button>(dlg, "btn_Okay").PerformClick();
-                Assert.True(dlg.Visible);
-                Assert.Equal(DialogResult.None, dlg.DialogResult);
-            });
+            }, () => Assert.Equal(DialogResult.None, dlg.DialogResult));
 
             Assert.Equal(CommunicationSettingsDlg.resmgr.GetString("IDS_Input_value"), Field<ErrorProvider>(dlg, "errorProvider1").GetError(Field<Label>(dlg, "label_username")));
             Assert.False(File.Exists(StorePath));
@@ -172,10 +183,10 @@ public class CommunicationSettingsDlgTests : IDisposable
                 closer.Start();
                 Field<Button>(dlg, "btn_Okay").PerformClick();
                 closer.Stop();
-                Assert.True(dlg.Visible);
+            }, () =>
+            {
                 Assert.Equal(DialogResult.None, dlg.DialogResult);
                 Assert.Single(messages);
-
                 Directory.Delete(StorePath);
                 Field<Button>(dlg, "btn_Okay").PerformClick();
             });
