@@ -24,7 +24,7 @@ public class CommunicationSettingsDlgTests : IDisposable
         File.Delete(StorePath);
     }
 
-    static DeviceSettingsValue Device(string ip, string user, DeviceSettingsValue.AUTHENTICATION_TYPE type, DeviceSettingsValue.COMMUNICATION_METHOD method)
+    static DeviceSettingsValue Device(string ip, string user, DeviceSettingsValue.AUTHENTICATION_TYPE type = DeviceSettingsValue.AUTHENTICATION_TYPE.eLOCAL, DeviceSettingsValue.COMMUNICATION_METHOD method = DeviceSettingsValue.COMMUNICATION_METHOD.eHTTP)
     {
         DeviceSettingsValue device = new DeviceSettingsValue { IPAddress = ip, ModelName = "ModelA", CommunicationMethod = method };
         device.CommunicationData.strUserName = user;
@@ -103,7 +103,7 @@ public class CommunicationSettingsDlgTests : IDisposable
     [Fact]
     public void Enter_StoresTheSettingsAndClosesWithOK()
     {
-        using (CommunicationSettingsDlg dlg = new CommunicationSettingsDlg(Device("10.0.0.1", "admin", DeviceSettingsValue.AUTHENTICATION_TYPE.eLOCAL, DeviceSettingsValue.COMMUNICATION_METHOD.eHTTP)))
+        using (CommunicationSettingsDlg dlg = new CommunicationSettingsDlg(Device("10.0.0.1", "admin")))
         {
             DialogResult result = ShowDialog(dlg, () =>
             {
@@ -126,7 +126,7 @@ public class CommunicationSettingsDlgTests : IDisposable
     [Fact]
     public void Ok_WithAnInvalidName_SetsTheErrorAndStaysOpen()
     {
-        using (CommunicationSettingsDlg dlg = new CommunicationSettingsDlg(Device("10.0.0.1", "admin", DeviceSettingsValue.AUTHENTICATION_TYPE.eLOCAL, DeviceSettingsValue.COMMUNICATION_METHOD.eHTTP)))
+        using (CommunicationSettingsDlg dlg = new CommunicationSettingsDlg(Device("10.0.0.1", "admin")))
         {
             ShowDialog(dlg, () =>
             {
@@ -143,7 +143,7 @@ public class CommunicationSettingsDlgTests : IDisposable
     [Fact]
     public void Escape_ClosesWithCancelAndStoresNothing()
     {
-        using (CommunicationSettingsDlg dlg = new CommunicationSettingsDlg(Device("10.0.0.1", "admin", DeviceSettingsValue.AUTHENTICATION_TYPE.eLOCAL, DeviceSettingsValue.COMMUNICATION_METHOD.eHTTP)))
+        using (CommunicationSettingsDlg dlg = new CommunicationSettingsDlg(Device("10.0.0.1", "admin")))
         {
             DialogResult result = ShowDialog(dlg, () =>
             {
@@ -161,7 +161,7 @@ public class CommunicationSettingsDlgTests : IDisposable
     public void Ok_WhenTheStoreCannotBeWritten_ShowsTheMessageAndStaysOpen()
     {
         Directory.CreateDirectory(StorePath);
-        using (CommunicationSettingsDlg dlg = new CommunicationSettingsDlg(Device("10.0.0.1", "admin", DeviceSettingsValue.AUTHENTICATION_TYPE.eLOCAL, DeviceSettingsValue.COMMUNICATION_METHOD.eHTTP)))
+        using (CommunicationSettingsDlg dlg = new CommunicationSettingsDlg(Device("10.0.0.1", "admin")))
         {
             List<string> messages = new List<string>();
             Timer closer = new Timer { Interval = 100 };
@@ -209,30 +209,13 @@ public class CommunicationSettingsDlgTests : IDisposable
             Assert.Equal("a" + new string('\u3042', 191) + "b", userName.Text);
 
             TextBox password = Field<TextBox>(dlg, "textBox_pwd");
+            // Mono's TextBox itself keeps nothing from a U+0000 on.
             password.Text = "pw\u0000";
             Assert.Equal("pw", password.Text);
         }
     }
-}
 
-public class DeviceInfoDataTests : IDisposable
-{
-    static readonly string StorePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DeviceInfoData.xml");
-
-    public DeviceInfoDataTests() { Dispose(); }
-
-    public void Dispose()
-    {
-        if (Directory.Exists(StorePath)) Directory.Delete(StorePath);
-        File.Delete(StorePath);
-    }
-
-    static DeviceSettingsValue Device(string ip, string user)
-    {
-        DeviceSettingsValue device = new DeviceSettingsValue { IPAddress = ip };
-        device.CommunicationData.strUserName = user;
-        return device;
-    }
+    // The device store's own rules; Ok_WhenTheStoreCannotBeWritten covers its false return.
 
     [Fact]
     public void Update_ReplacesTheSameAddressAndAddsAnother()
@@ -242,19 +225,8 @@ public class DeviceInfoDataTests : IDisposable
         Assert.True(store.UpdateDeviceInfoData(Device("10.0.0.2", "other")));
         Assert.True(store.UpdateDeviceInfoData(Device("10.0.0.1", "second")));
 
-        List<DeviceSettingsValue> stored;
-        using (FileStream stream = File.OpenRead(StorePath))
-        {
-            stored = (List<DeviceSettingsValue>)new XmlSerializer(typeof(List<DeviceSettingsValue>)).Deserialize(stream);
-        }
+        List<DeviceSettingsValue> stored = Stored();
         Assert.Equal(new[] { "10.0.0.1", "10.0.0.2" }, stored.ConvertAll(device => device.IPAddress));
         Assert.Equal(new[] { "second", "other" }, stored.ConvertAll(device => device.CommunicationData.strUserName));
-    }
-
-    [Fact]
-    public void Update_ReturnsFalseWhenTheFileCannotBeWritten()
-    {
-        Directory.CreateDirectory(StorePath);
-        Assert.False(new DeviceInfoData().UpdateDeviceInfoData(Device("10.0.0.1", "first")));
     }
 }
