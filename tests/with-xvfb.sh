@@ -1,7 +1,7 @@
 #!/usr/bin/env bash
 # Runs a command with DISPLAY set to an Xvfb server of its own, which it stops afterwards.
 # Xvfb picks a display number it can listen on itself (-displayfd): xvfb-run -a only looks
-# for lock files in /tmp, and runs the command with no server when that number is taken.
+# for lock files in /tmp, and after ten taken numbers runs the command with no server.
 set -euo pipefail
 
 log="$(mktemp)"
