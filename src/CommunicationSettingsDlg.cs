@@ -220,7 +220,10 @@ namespace SELLELOR.Applications.CommunicationSettings.GUI
 			SetCommunicationData();
 
             // OK once the settings are stored; None after a failed save keeps the dialog open.
+            // The button's result is cleared again, so a later ShowDialog starts with none (Mono
+            // would close the dialog on its next click before the checks).
             DialogResult = btn_Okay.DialogResult;
+            btn_Okay.DialogResult = DialogResult.None;
         }
 
         private void textBox_UserName_Validated(object sender, System.EventArgs e)

@@ -160,9 +160,12 @@ public class CommunicationSettingsDlgTests : IDisposable
     [Fact]
     public void Ok_WhenTheStoreCannotBeWritten_ShowsTheMessageAndStaysOpen()
     {
-        Directory.CreateDirectory(StorePath);
         using (CommunicationSettingsDlg dlg = new CommunicationSettingsDlg(Device("10.0.0.1", "admin")))
         {
+            // Shown once more after a save, as a caller may keep the dialog.
+            Assert.Equal(DialogResult.OK, ShowDialog(dlg, () => Field<Button>(dlg, "btn_Okay").PerformClick()));
+            File.Delete(StorePath);
+            Directory.CreateDirectory(StorePath);
             List<string> messages = new List<string>();
             Timer closer = new Timer { Interval = 100 };
             // Closes the message box that the failed save opens.
