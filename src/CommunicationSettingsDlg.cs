@@ -67,12 +67,12 @@ namespace SELLELOR.Applications.CommunicationSettings.GUI
 				// controls that the designer creates.
 				Resize_Dialog();
 
-				errorProvider1.RightToLeft = this.RightToLeftLayout;
 				// Replaces the designer's provider with a CustomErrorProvider registered in
-				// components, so Dispose also releases it. The container is assigned again for the
-				// new instance.
+				// components, so Dispose also releases it. The container and the right-to-left
+				// setting are assigned to the new instance.
 				errorProvider1 = new SELLELOR.Applications.MainDialog.CustomErrorProvider(this.components);
 				errorProvider1.ContainerControl = this;
+				errorProvider1.RightToLeft = this.RightToLeftLayout;
 
 				m_deviceValue = new DeviceSettingsValue();
 
