@@ -193,10 +193,10 @@ namespace SELLELOR.Applications.CommunicationSettings.GUI
 
 		private void button_OK_Click(object sender, System.EventArgs e)
 		{
-            // The name part may hold up to 64 characters, optionally followed by one '@' and up to
-            // 256 characters in the range U+0020 to U+007E. The text is lower-cased only for this
-            // check; the name is stored as typed.
-            Regex r = new Regex("^[\u0001-\u0009\u000B-\u003F\u0041-\u07FF\u0001-\uFFFF]{0,64}(@[\u0020-\u003F\u0040-\u007E]{0,256}){0,1}$");
+            // The name part may hold up to 64 characters other than U+0000, line feed and '@',
+            // optionally followed by '@' and up to 256 characters in the range U+0020 to U+007E.
+            // The text is lower-cased only for this check; the name is stored as typed.
+            Regex r = new Regex("^[\u0001-\u0009\u000B-\u003F\u0041-\u07FF\u0800-\uFFFF]{0,64}(@[\u0020-\u003F\u0040-\u007E]{0,256}){0,1}$");
 
             Match m = r.Match(this.textBox_username.Text.ToLower());
             error = false;
