@@ -293,7 +293,7 @@ namespace SELLELOR.Applications.CommunicationSettings.GUI
                 // The help file is found relative to the application's base directory, using the
                 // name given in the string resources.
                 String helpPath = AppDomain.CurrentDomain.BaseDirectory + resmgr.GetString("help_path");
-                Help.ShowHelp(new Form(),
+                Help.ShowHelp(this,
                               helpPath,
                               HelpNavigator.Topic,
                               "107758.html");
