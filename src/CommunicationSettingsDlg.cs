@@ -74,8 +74,6 @@ namespace SELLELOR.Applications.CommunicationSettings.GUI
 				errorProvider1.ContainerControl = this;
 				errorProvider1.RightToLeft = this.RightToLeftLayout;
 
-				m_deviceValue = new DeviceSettingsValue();
-
 				m_deviceValue = deviceSetingsValue;
 
 				textBox_username.Text = deviceSetingsValue.CommunicationData.strUserName;
