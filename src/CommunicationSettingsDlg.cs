@@ -135,7 +135,7 @@ namespace SELLELOR.Applications.CommunicationSettings.GUI
 
 				DeviceSettingsValue.CommunicationSettings communicationData;
 
-				// The whole CommunicationData is replaced at 147, so fields not set here keep the
+				// The whole CommunicationData is replaced below, so fields not set here keep the
 				// defaults of a new object.
 				communicationData = new DeviceSettingsValue.CommunicationSettings();
 
