@@ -56,7 +56,7 @@ namespace SELLELOR.Applications.CommunicationSettings.GUI
         /// <summary>
         /// Constructor
         /// </summary>
-        public CommunicationSettingsDlg(SELLELOR.Data.DeviceInfoData.ValueObject.DeviceSettingsValue deviceSetingsValue)
+        public CommunicationSettingsDlg(SELLELOR.Data.DeviceInfoData.ValueObject.DeviceSettingsValue deviceSettingsValue)
 		{
 			try
 			{
@@ -74,10 +74,10 @@ namespace SELLELOR.Applications.CommunicationSettings.GUI
 				errorProvider1.ContainerControl = this;
 				errorProvider1.RightToLeft = this.RightToLeftLayout;
 
-				m_deviceValue = deviceSetingsValue;
+				m_deviceValue = deviceSettingsValue;
 
-				textBox_username.Text = deviceSetingsValue.CommunicationData.strUserName;
-				textBox_pwd.Text = deviceSetingsValue.CommunicationData.strPassword;
+				textBox_username.Text = deviceSettingsValue.CommunicationData.strUserName;
+				textBox_pwd.Text = deviceSettingsValue.CommunicationData.strPassword;
 
                 //Make sure we have a baseModelName
                 if (m_deviceValue.BaseModelName == null)
@@ -85,7 +85,7 @@ namespace SELLELOR.Applications.CommunicationSettings.GUI
                     m_deviceValue.BaseModelName = m_deviceValue.ModelName;
                 }
 
-				DeviceSettingsValue.AUTHENTICATION_TYPE authMode = deviceSetingsValue.CommunicationData.authtype;
+				DeviceSettingsValue.AUTHENTICATION_TYPE authMode = deviceSettingsValue.CommunicationData.authtype;
 				switch (authMode)
 				{
 					case DeviceSettingsValue.AUTHENTICATION_TYPE.eLOCAL:
